@@ -1,0 +1,66 @@
+using Godot;
+
+public partial class Bed : StaticBody2D
+{
+	
+	/// <summary>
+	/// Only shows the panel, never hides it; the export must be assigned.
+	/// </summary>
+	[Export] public Panel panel;
+	
+	private Area2D Areaclick;
+	
+	
+		private bool _isPlayerNearby = false; // Флаг, что игрок рядом
+
+	public override void _Ready()
+	{
+		
+		
+		// Needs a child named Area2D; GetNode throws if it is missing.
+		Areaclick = GetNode<Area2D>("Area2D");
+
+		
+		Areaclick.BodyEntered += getbed;
+		Areaclick.BodyExited += setbed;
+	}
+	
+	public void setbed(Node2D body)
+{
+	
+		_isPlayerNearby = false;
+		
+	
+}
+
+public void getbed(Node2D body)
+{
+	// Проверяем по группе (если в группе) или по имени
+	if (body.IsInGroup("Player") || body.Name == "Player")
+	{
+	
+		_isPlayerNearby = true;
+		
+	}
+}
+
+
+
+// Обработка нажатия кнопки (вызывается каждый кадр)
+public override void _Process(double delta)
+{
+	
+	
+	// Проверка, что игрок рядом и нажал нужную кнопку
+	if (_isPlayerNearby && Input.IsActionJustPressed("interact"))
+	{
+		
+		panel.Visible = true;
+		
+	
+	}
+}
+
+
+	
+}

@@ -1,0 +1,38 @@
+using Godot;
+
+public partial class Panel : Godot.Panel
+{
+[Export] public DayManager Manager;
+    Button yes;
+    Button no;
+    
+
+    public override void _Ready()
+    {
+       yes =  GetNode<Button>("Yes");
+       no = GetNode<Button>("No");
+       no.Pressed += ChangeVisibl;
+       yes.Pressed += Dayo;
+
+    }
+    
+
+    
+    /// <summary>
+    /// Hiding the panel happens before the day advances, and "No" only hides it without changing
+    /// the day.
+    /// </summary>
+    private void Dayo() 
+    {
+        Visible = false;
+        Manager.AdvanceDay();
+    }
+    private void ChangeVisibl()
+    {
+        Visible = false;
+    }
+    public override void _Process(double delta)
+    {
+        
+    }
+}
