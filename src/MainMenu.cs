@@ -149,9 +149,8 @@ public partial class MainMenu : Control
     private void OnPlayButtonPressed()
     {
         OnPlayStop();
-        // MusicInvert toggles rather than stops, so music that was already off is switched on
-        // here.
-        MusicInvert();
+        // Music that plays is switched off; music already off stays off.
+        if (_music.Playing) MusicInvert();
         _lamp.Texture = _lampOff;
         _light.Enabled = false;
         _familyButton.Icon = _FamilyActive;

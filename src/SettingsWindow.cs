@@ -59,14 +59,12 @@ public partial class SettingsWindow : TextureRect
         if (!isFullscreen) {
             DisplayServer.WindowSetSize(new Vector2I(1600, 900));
         }
-		// The saved MasterVolume value goes into the music slider but is applied to the Master
-		// bus.
 		float volume = (float)config.GetValue("Audio", "MasterVolume", 1.0f);
 
 		// The NoSignal setters keep the toggle and slider handlers from firing again while values
 		// are restored.
 		if (fullscreenCheckbox != null) fullscreenCheckbox.SetPressedNoSignal(isFullscreen);
-		if (volumeMusicSlider != null) volumeMusicSlider.SetValueNoSignal(volume);
+		if (volumeSumSlider != null) volumeSumSlider.SetValueNoSignal(volume);
 
 		ApplyFullscreen(isFullscreen);
 		ApplyVolume(volume);
@@ -104,7 +102,7 @@ public partial class SettingsWindow : TextureRect
 	{
 		// If the checkbox or slider is missing, the defaults false and 1.0 are written instead.
 		config.SetValue("Video", "Fullscreen", fullscreenCheckbox?.ButtonPressed ?? false);
-		config.SetValue("Audio", "MasterVolume", volumeMusicSlider?.Value ?? 1.0d);
+		config.SetValue("Audio", "MasterVolume", volumeSumSlider?.Value ?? 1.0d);
         config.Save(configPath);
 		GD.Print("Настройки успешно сохранены!");
 	}

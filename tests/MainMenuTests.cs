@@ -1,3 +1,4 @@
+using System.IO;
 using Godot;
 using Xunit;
 
@@ -8,8 +9,14 @@ public class MainMenuTests
 {
     static MainMenu Menu => (MainMenu)Host.Scene;
     static T Node<T>(string path) where T : class => Host.Scene.GetNode<T>(path);
+    static float BusDb(string bus) => AudioServer.GetBusVolumeDb(AudioServer.GetBusIndex(bus));
 
-    public MainMenuTests() => Host.Start();
+    public MainMenuTests()
+    {
+        var settings = ProjectSettings.GlobalizePath("user://settings.cfg");
+        if (File.Exists(settings)) File.Delete(settings);
+        Host.Start();
+    }
 
     [Fact]
     public void TimerLampSwitchesTheLampOffAndOnAgain()
@@ -25,5 +32,41 @@ public class MainMenuTests
         Assert.True(light.Enabled);
         Assert.Same(Menu._lampOn, Node<Sprite2D>("TextureRect/Sprite2D").Texture);
         Assert.Same(Menu._FamilyStop, Node<Button>("TextureRect/FamilyButton").Icon);
+    }
+
+    [Fact]
+    public void SavedMasterVolumeComesBackOnTheNextStart()
+    {
+        Host.Run("slide TextureRect/SettingsWindow/HSlider3 0.5");
+        Host.Run("slide TextureRect/SettingsWindow/HSlider 0.2");
+        Host.Run("click TextureRect/SettingsWindow/SaveButton");
+        Host.Start();
+        Assert.Equal(0.5, Node<HSlider>("TextureRect/SettingsWindow/HSlider3").Value);
+        Assert.Equal(-6.02f, BusDb("Master"), 2);
+        Assert.Equal(0, BusDb("Music"));
+    }
+
+    [Fact]
+    public void WithoutSettingsTheDefaultsStay()
+    {
+        Assert.Equal(1, Node<HSlider>("TextureRect/SettingsWindow/HSlider3").Value);
+        Assert.Equal(0, BusDb("Master"));
+        Assert.False(Node<CheckBox>("TextureRect/SettingsWindow/CheckBox").ButtonPressed);
+    }
+
+    [Fact]
+    public void PlaySwitchesPlayingMusicOff()
+    {
+        Host.Run("click TextureRect/CenterContainer/PlayButton");
+        Assert.False(Node<AudioStreamPlayer2D>("Music").Playing);
+        Assert.Same(Menu._musicStop, Node<Button>("TextureRect/MusicButton").Icon);
+    }
+
+    [Fact]
+    public void PlayLeavesMutedMusicOff()
+    {
+        Host.Run("click TextureRect/MusicButton");
+        Host.Run("click TextureRect/CenterContainer/PlayButton");
+        Assert.False(Node<AudioStreamPlayer2D>("Music").Playing);
     }
 }
