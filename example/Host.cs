@@ -3,6 +3,7 @@
 // and turns typed commands into input.
 using System;
 using System.Globalization;
+using System.Linq;
 using Godot;
 
 public static class Host
@@ -107,9 +108,8 @@ public static class Host
     static Node MainMenuScene()
     {
         var menu = new MainMenu { Name = "MainMenu" };
-        foreach (var role in new[] { "_lampOff", "_lampOn", "_musicActive", "_musicStop", "_PlayActive", "_PlayStop",
-            "_ExitActive", "_ExitStop", "_SettingsActive", "_SettingsStop", "_FamilyActive", "_FamilyStop" })
-            menu.Set(role, Blank(role[1..]));
+        foreach (var role in typeof(MainMenu).GetFields().Where(f => f.FieldType == typeof(Texture2D)))
+            menu.Set(role.Name, Blank(role.Name[1..]));
         var settings = new SettingsWindow { Name = "SettingsWindow", Visible = false };
         settings.Set("range1600", Blank("range1600"));
         settings.Set("range1920", Blank("range1920"));
