@@ -111,7 +111,8 @@ public static class Host
         foreach (var role in typeof(MainMenu).GetFields().Where(f => f.FieldType == typeof(Texture2D)))
             menu.Set(role.Name, Blank(role.Name[1..]));
         var settings = new SettingsWindow { Name = "SettingsWindow", Visible = false };
-        settings.Set("range1600", Blank("range1600"));
+        var range1600 = Blank("range1600");
+        settings.Set("range1600", range1600);
         settings.Set("range1920", Blank("range1920"));
         return menu.With(
             new TextureRect { Name = "TextureRect" }.With(
@@ -121,7 +122,7 @@ public static class Host
                         new PointLight2D { Name = "PointLight2D", Energy = 0 },
                         new Sprite2D { Name = "Sprite2D" }.With(
                             new Button { Name = "Button4" },
-                            new Button { Name = "Button2", Text = "1600x900", Icon = (Texture2D)settings.Get("range1600").Obj })),
+                            new Button { Name = "Button2", Text = "1600x900", Icon = range1600 })),
                     new Button { Name = "SaveButton" },
                     new CheckBox { Name = "CheckBox" },
                     new HSlider { Name = "HSlider", Value = 1 },
