@@ -27,7 +27,7 @@ public partial class Bed : StaticBody2D
 	
 	public void setbed(Node2D body)
 {
-	
+	if (body.IsInGroup("Player") || body.Name == "Player")
 		_isPlayerNearby = false;
 		
 	

@@ -38,12 +38,13 @@ public partial class CameraPlayer : Camera2D
 	}
 
 	/// <summary>
-	/// Weight at 60 fps is about 0.13: each frame closes 13% of the gap.
+	/// Weight at 60 fps is about 0.13: each frame closes 13% of the gap; a frame of 1/8 s or longer
+	/// closes all of it.
 	/// </summary>
 	public override void _Process(double delta)
 	{
 		// Плавная интерполяция от текущего зума к целевому
-		float newZoom = Mathf.Lerp(Zoom.X, _targetZoom, (float)delta * speed);
+		float newZoom = Mathf.Lerp(Zoom.X, _targetZoom, Mathf.Min((float)delta * speed, 1.0f));
 		Zoom = new Vector2(newZoom, newZoom);
 	}
 }

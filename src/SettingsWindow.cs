@@ -60,14 +60,20 @@ public partial class SettingsWindow : TextureRect
             DisplayServer.WindowSetSize(new Vector2I(1600, 900));
         }
 		float volume = (float)config.GetValue("Audio", "MasterVolume", 1.0f);
+		float musicVolume = (float)config.GetValue("Audio", "MusicVolume", 1.0f);
+		float sfxVolume = (float)config.GetValue("Audio", "SfxVolume", 1.0f);
 
 		// The NoSignal setters keep the toggle and slider handlers from firing again while values
 		// are restored.
 		if (fullscreenCheckbox != null) fullscreenCheckbox.SetPressedNoSignal(isFullscreen);
 		if (volumeSumSlider != null) volumeSumSlider.SetValueNoSignal(volume);
+		if (volumeMusicSlider != null) volumeMusicSlider.SetValueNoSignal(musicVolume);
+		if (volumeSfxSlider != null) volumeSfxSlider.SetValueNoSignal(sfxVolume);
 
 		ApplyFullscreen(isFullscreen);
 		ApplyVolume(volume);
+		OnBusVolumeChanged("Music", musicVolume);
+		OnBusVolumeChanged("SFX", sfxVolume);
 	}
 
     private void OnRangeWindowChanged()
@@ -100,9 +106,11 @@ public partial class SettingsWindow : TextureRect
 
     private void SaveSettings()
 	{
-		// If the checkbox or slider is missing, the defaults false and 1.0 are written instead.
+		// If the checkbox or a slider is missing, the defaults false and 1.0 are written instead.
 		config.SetValue("Video", "Fullscreen", fullscreenCheckbox?.ButtonPressed ?? false);
 		config.SetValue("Audio", "MasterVolume", volumeSumSlider?.Value ?? 1.0d);
+		config.SetValue("Audio", "MusicVolume", volumeMusicSlider?.Value ?? 1.0d);
+		config.SetValue("Audio", "SfxVolume", volumeSfxSlider?.Value ?? 1.0d);
         config.Save(configPath);
 		GD.Print("Настройки успешно сохранены!");
 	}

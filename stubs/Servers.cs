@@ -145,6 +145,7 @@ public static class GD
 public static class Mathf
 {
     public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
+    public static float Min(float a, float b) => Math.Min(a, b);
     public static float Lerp(float from, float to, float weight) => from + (to - from) * weight;
     public static float LinearToDb(float linear) => (float)(20 * Math.Log10(linear));
 }

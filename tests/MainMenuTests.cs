@@ -61,8 +61,9 @@ public class MainMenuTests
         Host.Run($"click {Settings}/CheckBox");
         Host.Start();
         Assert.Equal(0.5, Node<HSlider>(Settings + "/HSlider3").Value);
+        Assert.Equal(0.2, Node<HSlider>(Settings + "/HSlider").Value, 6);
         Assert.Equal(-6.02f, BusDb("Master"), 2);
-        Assert.Equal(0, BusDb("Music"));
+        Assert.Equal(-13.98f, BusDb("Music"), 2);
         Assert.True(Node<CheckBox>(Settings + "/CheckBox").ButtonPressed);
         Assert.Equal(DisplayServer.WindowMode.ExclusiveFullscreen, DisplayServer.WindowGetMode());
     }
