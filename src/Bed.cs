@@ -8,7 +8,7 @@ public partial class Bed : StaticBody2D
 	/// </summary>
 	[Export] public Panel panel;
 	
-	private Area2D Areaclick;
+	private Area2D _area;
 	
 	
 		private bool _isPlayerNearby = false; // Флаг, что игрок рядом
@@ -18,14 +18,14 @@ public partial class Bed : StaticBody2D
 		
 		
 		// Needs a child named Area2D; GetNode throws if it is missing.
-		Areaclick = GetNode<Area2D>("Area2D");
+		_area = GetNode<Area2D>("Area2D");
 
 		
-		Areaclick.BodyEntered += getbed;
-		Areaclick.BodyExited += setbed;
+		_area.BodyEntered += OnAreaBodyEntered;
+		_area.BodyExited += OnAreaBodyExited;
 	}
 	
-	public void setbed(Node2D body)
+	public void OnAreaBodyExited(Node2D body)
 {
 	if (body.IsInGroup("Player") || body.Name == "Player")
 		_isPlayerNearby = false;
@@ -33,7 +33,7 @@ public partial class Bed : StaticBody2D
 	
 }
 
-public void getbed(Node2D body)
+public void OnAreaBodyEntered(Node2D body)
 {
 	// Проверяем по группе (если в группе) или по имени
 	if (body.IsInGroup("Player") || body.Name == "Player")

@@ -11,8 +11,8 @@ public partial class Panel : Godot.Panel
     {
        yes =  GetNode<Button>("Yes");
        no = GetNode<Button>("No");
-       no.Pressed += ChangeVisibl;
-       yes.Pressed += Dayo;
+       no.Pressed += OnNoPressed;
+       yes.Pressed += OnYesPressed;
 
     }
     
@@ -22,12 +22,12 @@ public partial class Panel : Godot.Panel
     /// Hiding the panel happens before the day advances, and "No" only hides it without changing
     /// the day.
     /// </summary>
-    private void Dayo() 
+    private void OnYesPressed() 
     {
         Visible = false;
         Manager.AdvanceDay();
     }
-    private void ChangeVisibl()
+    private void OnNoPressed()
     {
         Visible = false;
     }
