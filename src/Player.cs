@@ -1,10 +1,9 @@
 using Godot;
-using System;
 
 public partial class Player : CharacterBody2D
 {	
-	public Sprite2D _thing;
-	private AnimatedSprite2D _animationPlayer;
+	public Sprite2D _heldItem;
+	private AnimatedSprite2D _animatedSprite;
 	private Vector2 _velocity = Vector2.Zero;
 	private CollisionShape2D _collision;
 	private const float TargetSpeed = 100f;
@@ -23,11 +22,11 @@ public partial class Player : CharacterBody2D
 		_upHand = GetNode<Node2D>("UpHand");
 		_leftHand = GetNode<Node2D>("LeftHand");
 		_rightHand = GetNode<Node2D>("RightHand");
-		_thing = GetNode<Sprite2D>("Sprite2D2");
+		_heldItem = GetNode<Sprite2D>("Sprite2D2");
 		// This must come after the hand and item lookups, since it reads all five nodes.
 		UpdateHandDirection("down");
 
-		_animationPlayer = GetNode<AnimatedSprite2D>("AnimatedSprite2D");
+		_animatedSprite = GetNode<AnimatedSprite2D>("AnimatedSprite2D");
 		_collision = GetNode<CollisionShape2D>("CollisionShape2D"); 
 	}
 
@@ -40,30 +39,30 @@ public partial class Player : CharacterBody2D
 		_upHand.Visible = false;
 		_leftHand.Visible = false;
 		_rightHand.Visible = false;
-		_thing.ZIndex = 0;
+		_heldItem.ZIndex = 0;
 
 		// An unmatched direction leaves every hand hidden and the held item at ZIndex 0 with its
 		// old position.
 		switch (direction.ToLower()){
 			case "down":
 				_downHand.Visible = true;
-				_thing.Position = _downHand.Position;
-				_thing.ZIndex = 3;
+				_heldItem.Position = _downHand.Position;
+				_heldItem.ZIndex = 3;
 				break;
 			case "up":
 				_upHand.Visible = true;
-				_thing.Position = _upHand.Position;
-				_thing.ZIndex = 0;
+				_heldItem.Position = _upHand.Position;
+				_heldItem.ZIndex = 0;
 				break;
 			case "left":
 				_leftHand.Visible = true;
-				_thing.Position = _leftHand.Position;
-				_thing.ZIndex = -1;
+				_heldItem.Position = _leftHand.Position;
+				_heldItem.ZIndex = -1;
 				break;
 			case "right":
 				_rightHand.Visible = true;
-				_thing.Position = _rightHand.Position;
-				_thing.ZIndex = 3;
+				_heldItem.Position = _rightHand.Position;
+				_heldItem.ZIndex = 3;
 				break;
 		}
 	}
@@ -74,43 +73,40 @@ public partial class Player : CharacterBody2D
 		// While animating, neither velocity nor MoveAndSlide runs, so the body stays put.
 		if (_isAnimating) {
 			return;
-		};
+		}
 
 		var xinput = Input.GetAxis("move_left", "move_right");
 		var yinput = Input.GetAxis("move_up", "move_down");
 		
 		var motionInput = new Vector2(xinput, yinput);
 		
-		var motionVelocity = Velocity;
 		// On a diagonal both axes reach 100, giving a speed of about 141.
-		motionVelocity.X = motionInput.X * TargetSpeed;
-		motionVelocity.Y = motionInput.Y * TargetSpeed;
-		Velocity = motionVelocity;
+		Velocity = motionInput * TargetSpeed;
 		MoveAndSlide();
 
 		// Horizontal input wins on diagonals, so (-1, 1) plays go_left and shows the left hand.
 		if (motionInput.X != 0) {
 			if (motionInput.X < 0) {
-				_animationPlayer.Play("go_left");
+				_animatedSprite.Play("go_left");
 				UpdateHandDirection("left");
 			}
 			
 			if (motionInput.X > 0) {
-				_animationPlayer.Play("go_right");
+				_animatedSprite.Play("go_right");
 				UpdateHandDirection("right");
 			}
 		} else if (motionInput.Y != 0) {
 			if (motionInput.Y < 0) {
-				_animationPlayer.Play("go_back");
+				_animatedSprite.Play("go_back");
 				UpdateHandDirection("up");
 			}
 				
 			if (motionInput.Y > 0) {
-				_animationPlayer.Play("go_down");
+				_animatedSprite.Play("go_down");
 				UpdateHandDirection("down");
 			}
 		} else { 
-			_animationPlayer.Stop();
+			_animatedSprite.Stop();
 		}
 	}
 }
