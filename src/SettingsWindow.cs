@@ -1,5 +1,4 @@
 using Godot;
-using System;
 
 public partial class SettingsWindow : TextureRect
 {
@@ -8,10 +7,10 @@ public partial class SettingsWindow : TextureRect
 	private CheckBox fullscreenCheckbox;
 	private HSlider volumeMusicSlider;
 	private HSlider volumeSfxSlider;
-	private HSlider volumeSumSlider;
+	private HSlider volumeMasterSlider;
 	private Button saveButton;
-	private Button screenrangesvap;
-    private Button screenrange;
+	private Button resolutionSwapButton;
+    private Button resolutionButton;
 
     [Export]
     private Texture2D range1600;
@@ -21,24 +20,24 @@ public partial class SettingsWindow : TextureRect
     /// 0 means the 1600x900 size is shown, 1 means 1920x1080; each press of the swap button flips
     /// it.
     /// </summary>
-    private int Index = 0;
+    private int resolutionIndex = 0;
 	public override void _Ready()
 	{
-        screenrangesvap = GetNode<Button>("Sprite2D/Sprite2D/Button4");
-        screenrange = GetNode<Button>("Sprite2D/Sprite2D/Button2");
+        resolutionSwapButton = GetNode<Button>("Sprite2D/Sprite2D/Button4");
+        resolutionButton = GetNode<Button>("Sprite2D/Sprite2D/Button2");
         saveButton = GetNode<Button>("SaveButton");
 		fullscreenCheckbox = GetNode<CheckBox>("CheckBox");
 		volumeMusicSlider = GetNode<HSlider>("HSlider");
 		volumeSfxSlider = GetNode<HSlider>("HSlider2");
-		volumeSumSlider = GetNode<HSlider>("HSlider3");
+		volumeMasterSlider = GetNode<HSlider>("HSlider3");
 		fullscreenCheckbox.Toggled += OnFullscreenToggled;
-        screenrangesvap.Pressed += OnRangeWindowChanged;
+        resolutionSwapButton.Pressed += OnResolutionSwapPressed;
 
 
         // Подключаем ползунки к индивидуальным шинам
         volumeMusicSlider.ValueChanged += (double value) => OnBusVolumeChanged("Music", (float)value);
 		volumeSfxSlider.ValueChanged += (double value) => OnBusVolumeChanged("SFX", (float)value);
-		volumeSumSlider.ValueChanged += (double value) => OnBusVolumeChanged("Master", (float)value);
+		volumeMasterSlider.ValueChanged += (double value) => OnBusVolumeChanged("Master", (float)value);
 		saveButton.Pressed += SaveSettings;
 		// Runs after the controls are found so their state can be restored without firing the
 		// change handlers.
@@ -66,7 +65,7 @@ public partial class SettingsWindow : TextureRect
 		// The NoSignal setters keep the toggle and slider handlers from firing again while values
 		// are restored.
 		if (fullscreenCheckbox != null) fullscreenCheckbox.SetPressedNoSignal(isFullscreen);
-		if (volumeSumSlider != null) volumeSumSlider.SetValueNoSignal(volume);
+		if (volumeMasterSlider != null) volumeMasterSlider.SetValueNoSignal(volume);
 		if (volumeMusicSlider != null) volumeMusicSlider.SetValueNoSignal(musicVolume);
 		if (volumeSfxSlider != null) volumeSfxSlider.SetValueNoSignal(sfxVolume);
 
@@ -76,24 +75,24 @@ public partial class SettingsWindow : TextureRect
 		OnBusVolumeChanged("SFX", sfxVolume);
 	}
 
-    private void OnRangeWindowChanged()
+    private void OnResolutionSwapPressed()
     {
-        if (Index == 0)
+        if (resolutionIndex == 0)
         {
-            screenrange.Text = "1920x1080";
-            screenrange.Icon = range1920;
-            Index = 1;
+            resolutionButton.Text = "1920x1080";
+            resolutionButton.Icon = range1920;
+            resolutionIndex = 1;
         }
         else
         { 
-            screenrange.Text = "1600x900";
-            screenrange.Icon = range1600;
-            Index = 0;
+            resolutionButton.Text = "1600x900";
+            resolutionButton.Icon = range1600;
+            resolutionIndex = 0;
         }
 
         // The window size comes from the button label, so "1920x1080" splits into width 1920 and
         // height 1080; any other label format leaves the size unchanged.
-        var parts = screenrange.GetText().Split('x');
+        var parts = resolutionButton.Text.Split('x');
         
         if (parts.Length == 2)
         {
@@ -108,7 +107,7 @@ public partial class SettingsWindow : TextureRect
 	{
 		// If the checkbox or a slider is missing, the defaults false and 1.0 are written instead.
 		config.SetValue("Video", "Fullscreen", fullscreenCheckbox?.ButtonPressed ?? false);
-		config.SetValue("Audio", "MasterVolume", volumeSumSlider?.Value ?? 1.0d);
+		config.SetValue("Audio", "MasterVolume", volumeMasterSlider?.Value ?? 1.0d);
 		config.SetValue("Audio", "MusicVolume", volumeMusicSlider?.Value ?? 1.0d);
 		config.SetValue("Audio", "SfxVolume", volumeSfxSlider?.Value ?? 1.0d);
         config.Save(configPath);

@@ -49,7 +49,6 @@ public class Button : BaseButton
 {
     public Texture2D Icon;
     public string Text = "";
-    public string GetText() => Text;
 }
 
 public class CheckBox : Button { }
