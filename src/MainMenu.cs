@@ -65,9 +65,9 @@ public partial class MainMenu : Control
 
     private AudioStreamPlayer2D _music;
 
-    private AudioStreamPlayer2D _sfxdoor;
+    private AudioStreamPlayer2D _sfxDoor;
 
-    private TextureRect _settingsfon;
+    private TextureRect _settingsWindow;
 
 
 
@@ -78,7 +78,7 @@ public partial class MainMenu : Control
 		_fireLamp = GetNode<AnimationPlayer>("TextureRect/SettingsWindow/Sprite2D/AnimationPlayer");
 		_container = GetNode<CenterContainer>("TextureRect/CenterContainer");
         _music = GetNode<AudioStreamPlayer2D>("Music");
-        _sfxdoor = GetNode<AudioStreamPlayer2D>("SFXDoor");
+        _sfxDoor = GetNode<AudioStreamPlayer2D>("SFXDoor");
         _musicButton = GetNode<Button>("TextureRect/MusicButton");
         _playButton = GetNode<Button>("TextureRect/CenterContainer/PlayButton");
         _settingsButton = GetNode<Button>("TextureRect/SettingsButton");
@@ -88,7 +88,7 @@ public partial class MainMenu : Control
         _light = GetNode<PointLight2D>("TextureRect/Sprite2D/PointLight2D");
         _lightSettings = GetNode<PointLight2D>("TextureRect/SettingsWindow/Sprite2D/PointLight2D");
 
-        _settingsfon = GetNode<TextureRect>("TextureRect/SettingsWindow");
+        _settingsWindow = GetNode<TextureRect>("TextureRect/SettingsWindow");
 
         _playButton.Pressed += OnPlayButtonPressed;
         _settingsButton.Pressed += OnSettingsButtonPressed;
@@ -99,7 +99,7 @@ public partial class MainMenu : Control
         _exitButton.MouseExited += OnExitStop;
         _settingsButton.MouseEntered += OnSettingsActive;
         _settingsButton.MouseExited += OnSettingsStop;
-        _musicButton.Pressed += MusicInvert;
+        _musicButton.Pressed += ToggleMusic;
 
         _timerLamp = GetNode<Timer>("TextureRect/TimerLamp");
         _timerDoor = GetNode<Timer>("TextureRect/TimerDoor");
@@ -107,7 +107,7 @@ public partial class MainMenu : Control
 
         // Only these two timers get handlers; TimerLampSettings is used just for its TimeLeft in
         // _Process.
-        _timerLamp.Timeout += LampOff;
+        _timerLamp.Timeout += ToggleLamp;
         _timerDoor.Timeout += GetScenePlay;
 
 	}
@@ -121,7 +121,7 @@ public partial class MainMenu : Control
     /// Toggles the lamp on each TimerLamp timeout, keyed on the light's Enabled state; the picture
     /// icon always shows the opposite of the lamp.
     /// </summary>
-    private void LampOff()
+    private void ToggleLamp()
     {
         if(_light.Enabled)
         {
@@ -150,11 +150,11 @@ public partial class MainMenu : Control
     {
         OnPlayStop();
         // Music that plays is switched off; music already off stays off.
-        if (_music.Playing) MusicInvert();
+        if (_music.Playing) ToggleMusic();
         _lamp.Texture = _lampOff;
         _light.Enabled = false;
         _familyButton.Icon = _FamilyActive;
-        _sfxdoor.Play();
+        _sfxDoor.Play();
         _timerLamp.Stop();
         // An argument of -1 starts the timer with its own WaitTime; the scene change happens only
         // on TimerDoor's timeout.
@@ -168,7 +168,7 @@ public partial class MainMenu : Control
 	public override void _Process(double delta)
     {
 
-        if(_settingsfon.Visible)
+        if(_settingsWindow.Visible)
         {
             _timerSettings.Start(4.0);
             // Energy scales with the remaining time: 4 s gives 1.0, 2 s would give 0.5.
@@ -182,8 +182,8 @@ public partial class MainMenu : Control
     /// </summary>
     private void OnSettingsButtonPressed()
     {
-        _settingsfon.Visible = !_settingsfon.Visible;
-        if(_settingsfon.Visible)
+        _settingsWindow.Visible = !_settingsWindow.Visible;
+        if(_settingsWindow.Visible)
         {
         _timerLamp.Stop();
 		_fireLamp.Play("fire");
@@ -191,7 +191,7 @@ public partial class MainMenu : Control
         _light.Enabled = false;
         _familyButton.Icon = _FamilyActive;
         } else {
-            // Restarting with -1 keeps whatever WaitTime the last LampOff call left, 5 s or 2 s.
+            // Restarting with -1 keeps whatever WaitTime the last ToggleLamp call left, 5 s or 2 s.
             _timerLamp.Start(-1);
             _lamp.Texture = _lampOn;
 		    _fireLamp.Stop();
@@ -232,7 +232,7 @@ public partial class MainMenu : Control
         _settingsButton.Icon = _SettingsStop;
     }
 
-    private void MusicInvert()
+    private void ToggleMusic()
     {
         if (_music.Playing)
         {
