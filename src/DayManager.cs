@@ -16,7 +16,7 @@ public partial class DayManager : Node2D
 
 	private void GetScenePlay()
 	{
-		GetTree().ChangeSceneToFile($"res://main_menu.tscn");
+		GetTree().ChangeSceneToFile("res://main_menu.tscn");
 	}
 
 	public void AdvanceDay()

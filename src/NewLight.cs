@@ -1,6 +1,6 @@
 using Godot;
 
-public partial class NewLight : Godot.Area2D
+public partial class NewLight : Area2D
 {
     [Export] private DayManager Manager;
     [Export] private string LightGroup = "lights_main";

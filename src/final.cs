@@ -1,6 +1,6 @@
 using Godot;
 
-public partial class final : Godot.Area2D
+public partial class final : Area2D
 {
     [Export] public DayManager Manager;
     [Export] private AnimationPlayer animationPlayer;
