@@ -21,17 +21,17 @@ public partial class StaticBody2d2 : StaticBody2D
             Manager.DayChanged += OnDayChanged;
 			// Checks the current day right away, so a door whose day is already active opens at
 			// start.
-			CheckVisibility(Manager.CurrentDay);
+			OpenOnActiveDay(Manager.CurrentDay);
 		}
     }
 
     private void OnDayChanged(int dayIndex)
     {
         GD.Print("день верный число");
-        CheckVisibility((DayManager.GameDay)dayIndex);
+        OpenOnActiveDay((DayManager.GameDay)dayIndex);
     }
 
-	private void CheckVisibility(DayManager.GameDay currentDay)
+	private void OpenOnActiveDay(DayManager.GameDay currentDay)
 	{
         if (currentDay == ActiveDay)
 		{
